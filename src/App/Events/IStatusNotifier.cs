@@ -1,0 +1,8 @@
+namespace App.Events
+{
+    public interface IStatusNotifier
+    {
+        event StatusMessageHandler StatusMsg;
+
+    }
+}

@@ -1,0 +1,4 @@
+namespace App.Events
+{
+    public delegate void StatusMessageHandler(object sender, StatusEventArgs e);
+}

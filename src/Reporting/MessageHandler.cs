@@ -1,0 +1,4 @@
+namespace Reporting
+{
+    public delegate void MessageHandler(string message);
+}
