@@ -47,7 +47,7 @@ namespace App.Injection
         consoleEngine.CatalogName = D.az;
         consoleEngine.CubeName = D.ba;
         consoleEngine.ProcessMethode =
-          ProcessMethod.ByUniqueId;
+          ProcessMethod.Incremental;
 
         arguments.AppendLine(String.Format("ServerInstance a_CubeAdress:{0}", D.ay.ToString()));
         arguments.AppendLine(String.Format("Catalog a_CatalogName:{0}", D.az.ToString()));
@@ -91,7 +91,7 @@ namespace App.Injection
     {
       switch (e.Level)
       {
-        case StatusLevel.none:
+        case StatusLevel.Trace:
           cursorTool.Stop();
           Console.Write(
             String.Format("{0} {1}",
@@ -99,17 +99,17 @@ namespace App.Injection
             e.Message));
           cursorTool.Start();
           return;
-        case StatusLevel.debug:
+        case StatusLevel.Detail:
           cursorTool.Stop();
           return;
-        case StatusLevel.fail:
+        case StatusLevel.Error:
           cursorTool.Stop();
           Console.Write(
             String.Format("{0}<FATAL>\n {1}",
             System.DateTime.Now.ToString(),
             e.Message));
           return;
-        case StatusLevel.info:
+        case StatusLevel.Information:
           cursorTool.Stop();
           Console.Write(
             String.Format("{0}\n {1}",

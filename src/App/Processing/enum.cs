@@ -17,5 +17,6 @@ namespace App.Processing
         Idle = 0,
         Completed = 1,
         Failed = -1,
+        Working = 2,
     }
 }

@@ -240,9 +240,9 @@ namespace App.Injection.Providers
       _IDBCommand = _IDBConnection.CreateCommand();
       _eStatus = ProcessState.Working; //start get data row(s)
       IDataReader dr = null;
-        OnStatusMsg(StatusLevel.none,
+        OnStatusMsg(StatusLevel.Trace,
           String.Format("get ItemRefId:{0}", _UniqueId));
-        OnStatusMsg(StatusLevel.none,
+        OnStatusMsg(StatusLevel.Trace,
           String.Format("from Database:{0} Query:{1}",
           _UniqueId, _QueryCommand));
       try
@@ -254,7 +254,7 @@ namespace App.Injection.Providers
         _LastException = String.Format(
           "Exception.ErrorCode:{0} Message:{1}",
           se.ErrorCode, se.Message);
-        OnStatusMsg(StatusLevel.fail,
+        OnStatusMsg(StatusLevel.Error,
           String.Format("Exception.ErrorCode:{0} Message:{1}",
           se.ErrorCode, se.Message));
           _eStatus = ProcessState.Failed;
@@ -276,7 +276,7 @@ namespace App.Injection.Providers
           _LastException = String.Format(
             "Exception.ErrorCode:{0} Message:{1}",
             se.ErrorCode, se.Message);
-          OnStatusMsg(StatusLevel.fail,
+          OnStatusMsg(StatusLevel.Error,
             _LastException);
             _eStatus = ProcessState.Failed;
             _LastException = se.Message;
@@ -310,7 +310,7 @@ namespace App.Injection.Providers
           }
           dr.Close();
           _IDBConnection.Close();
-            OnStatusMsg(StatusLevel.none,
+            OnStatusMsg(StatusLevel.Trace,
               (String.Format("Succeed: CSector={0} rows={1}",
               _UniqueId, iResult)));
         }
@@ -499,7 +499,7 @@ namespace App.Injection.Providers
           }
           itemList.Add(sRow);
         }
-          OnStatusMsg(StatusLevel.info,
+          OnStatusMsg(StatusLevel.Information,
             String.Format("Succeed: UniqueId={0} count={1}",
             _UniqueId, iResult));
 
@@ -509,7 +509,7 @@ namespace App.Injection.Providers
         _LastException = String.Format(
           "Exception.Source={0} Exception.Message={1}",
           e.Source, e.Message);
-        OnStatusMsg(StatusLevel.fail,
+        OnStatusMsg(StatusLevel.Error,
           _LastException);
           _eStatus = ProcessState.Failed;
           _LastException = e.Message;
