@@ -95,7 +95,7 @@ namespace App.Processing
 
         private void DetectCalculationScript()
         {
-            string[] arrSeparator = new string[] { " ", "\t" };
+            string[] arrSeparator = new string[] { "/*", "*/" };
             string[] arrOfBlockCommands = cr_originalCalculationScript.Split(arrSeparator, StringSplitOptions.RemoveEmptyEntries);
             foreach (string item in arrOfBlockCommands)
             {
@@ -105,8 +105,8 @@ namespace App.Processing
                 StringReader tag_strRead;
                 XmlTextReader tag_xmlRead;
 
-                if (true == item.Contains("=" + tag_type.Name))
-                    if (true == item.Contains(@"><" + tag_type.Name + @"/>"))
+                if (true == item.Contains("<" + tag_type.Name))
+                    if (true == item.Contains(@"</" + tag_type.Name + @">"))
                     {
                         tag_strRead = new StringReader(item);
                         tag_xmlRead = new XmlTextReader(tag_strRead);
@@ -198,6 +198,7 @@ namespace App.Processing
                 stringToCompareYield = utf8Writer.ToString();
 
                 streamBack = streamBack.Replace(iterateSinglePath.OriginalXmlSerializeion, stringToCompareYield);
+                cr_originalCalculationScript = streamBack;
 
                 amoCube.MdxScripts[0].Commands[0].Text = streamBack;
                 OnStatusMsg(StatusLevel.Information, String.Format(eResources.MdxScriptUpdate, new string[] { m_CubeName, iterateSinglePath.UniqueId }));
@@ -236,6 +237,7 @@ namespace App.Processing
             qp.DelimiterString = item.DelimiterString;
             qp.RowItemStringFormat = item.RowItemStringFormat;
             qp.QueryCommand = item.QueryCommand;
+            qp.UniqueId = item.UniqueId;
 
             qp.Execute();
 

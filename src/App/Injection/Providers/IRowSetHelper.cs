@@ -16,6 +16,12 @@ namespace App.Injection.Providers
   class StubDataSource : IConnector
   {
     #region class field(s)
+    string _QueryCommand;
+    string _UniqueId;
+    string _RowItemStringFormat = StringDecoder.Decode("xĲɼ");
+    string _DelimiterString;
+    ProcessState _eStatus;
+    IList<string> itemList = new List<string>();
     #endregion
 
     #region events
@@ -25,7 +31,7 @@ namespace App.Injection.Providers
     #region Implemented from interface
     public IList<string> Item
     {
-      get { throw new NotImplementedException(); }
+      get { return itemList; }
     }
 
     public string ConnectionString
@@ -44,28 +50,28 @@ namespace App.Injection.Providers
     {
       get
       {
-        throw new NotImplementedException();
+        return _QueryCommand;
       }
       set
       {
-        throw new NotImplementedException();
+        _QueryCommand = value;
       }
     }
 
     public ProcessState ProcessStatus
     {
-      get { throw new NotImplementedException(); }
+      get { return _eStatus; }
     }
 
     public string UniqueId
     {
       get
       {
-        throw new NotImplementedException();
+        return _UniqueId;
       }
       set
       {
-        throw new NotImplementedException();
+        _UniqueId = value;
       }
     }
     #endregion
@@ -78,7 +84,22 @@ namespace App.Injection.Providers
     
     public void Execute()
     {
-      throw new NotImplementedException();
+      int iResult = 0;
+      foreach (string sItem in _QueryCommand.Split(new string[] { _DelimiterString }, StringSplitOptions.None))
+      {
+        String sRow = String.Format(RowItemStringFormat, sItem);
+        if (iResult > 0)
+        {
+          sRow = String.Format("{0}{1}",
+            DelimiterString, sRow);
+        }
+        itemList.Add(sRow);
+        iResult++;
+      }
+      _eStatus = ProcessState.Completed;
+      OnStatusMsg(StatusLevel.Information,
+        String.Format("Succeed: UniqueId={0} count={1}",
+        _UniqueId, iResult));
     }
     #endregion
 
@@ -97,7 +118,7 @@ namespace App.Injection.Providers
     #region Implemented from abstract
     public string LastException
     {
-      get { throw new NotImplementedException(); }
+      get { return null; }
     }
     #endregion
 
@@ -105,11 +126,11 @@ namespace App.Injection.Providers
     {
       get
       {
-        throw new NotImplementedException();
+        return _DelimiterString;
       }
       set
       {
-        throw new NotImplementedException();
+        _DelimiterString = value;
       }
     }
 
@@ -117,11 +138,12 @@ namespace App.Injection.Providers
     {
       get
       {
-        throw new NotImplementedException();
+        return _RowItemStringFormat;
       }
       set
       {
-        throw new NotImplementedException();
+        if (value == null) return;
+        _RowItemStringFormat = value;
       }
     }
   }
