@@ -1,7 +1,7 @@
 // Stand-in for the Analysis Services client library and its server, which can't be had here.
 // It keeps a server as a folder: each subfolder is a database, each <cube>.mdx file in it is
 // that cube's calculation script, and each <name>.ds file holds the connection string of the
-// data source <name>. Only the members that the program calls are here.
+// data source <name>; a data source's ID is its name. Only the members that the program calls are here.
 using System;
 using System.IO;
 
@@ -68,17 +68,14 @@ namespace Microsoft.AnalysisServices
             this.folder = folder;
         }
 
-        public Cube this[string name]
+        public Cube GetByName(string name)
         {
-            get
-            {
-                string file = Path.Combine(folder, name + ".mdx");
-                if (!File.Exists(file))
-                    throw new AmoException("Cube not found: " + name);
-                Cube cube = new Cube();
-                cube.MdxScripts.Add(new MdxScript(file));
-                return cube;
-            }
+            string file = Path.Combine(folder, name + ".mdx");
+            if (!File.Exists(file))
+                throw new AmoException("Cube not found: " + name);
+            Cube cube = new Cube();
+            cube.MdxScripts.Add(new MdxScript(file));
+            return cube;
         }
     }
 
@@ -142,9 +139,14 @@ namespace Microsoft.AnalysisServices
             return ContainsName(id);
         }
 
-        public DataSource this[string name]
+        public DataSource GetByName(string name)
         {
-            get { return new DataSource { ConnectionString = File.ReadAllText(Path.Combine(folder, name + ".ds")).Trim() }; }
+            return new DataSource { ConnectionString = File.ReadAllText(Path.Combine(folder, name + ".ds")).Trim() };
+        }
+
+        public DataSource this[string id]
+        {
+            get { return GetByName(id); }
         }
     }
 

@@ -83,7 +83,7 @@ namespace App.Processing
             {
                 amoServer.Connect(ServerInstanceName);
                 amoDatabase = amoServer.Databases.GetByName(m_CatalogName);
-                ret_amoCube = amoDatabase.Cubes[m_CubeName];
+                ret_amoCube = amoDatabase.Cubes.GetByName(m_CubeName);
             }
             catch (AmoException amo_ex)
             {
@@ -142,13 +142,9 @@ namespace App.Processing
             string streamBack = cr_originalCalculationScript;
             string stringToCompareYield = null;
             InjectionRecord iterateSinglePath = null;
-            
-            int breakXThItem = 0;
+
             foreach (System.Collections.Generic.KeyValuePair<string, InjectionRecord> tupleWithKeyFilePathString in DictOfBlockProcessHandlings)
             {
-                breakXThItem++;
-                if (4 == breakXThItem) { break; }
-
                 DictOfBlockProcessHandlings.TryGetValue(tupleWithKeyFilePathString.Key, out iterateSinglePath);
                 bool containsRelevantCommand = false;
                 containsRelevantCommand = KeyIsAvailable(iterateSinglePath);
@@ -270,7 +266,7 @@ namespace App.Processing
 
             if (amoDatabase.DataSources.ContainsName(value) || amoDatabase.DataSources.Contains(value))
             {
-                string replaceConnectString = amoDatabase.DataSources[value].ConnectionString;
+                string replaceConnectString = (amoDatabase.DataSources.ContainsName(value) ? amoDatabase.DataSources.GetByName(value) : amoDatabase.DataSources[value]).ConnectionString;
                 value = replaceConnectString;
             }
             value = value.Replace(@"DataSource",amoServer.Name);
