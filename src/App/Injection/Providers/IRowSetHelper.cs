@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Configuration;
 using System.Data;
+using System.Data.Common;
 using System.Data.Odbc;
 using System.Data.OleDb;
 using System.Data.SqlClient;
@@ -155,7 +156,7 @@ namespace App.Injection.Providers
     string _UniqueId;
     string _LastException;
     ProcessState _eStatus;
-    IDbConnection _IDBConnection;
+    IDbConnection _IDBConnection = new SqlConnection();
     IDbCommand _IDBCommand;
     #endregion
 
@@ -271,7 +272,7 @@ namespace App.Injection.Providers
       {
           _IDBConnection.Open();        
       }
-      catch (SqlException se)
+      catch (DbException se)
       {
         _LastException = String.Format(
           "Exception.ErrorCode:{0} Message:{1}",
@@ -293,7 +294,7 @@ namespace App.Injection.Providers
         {
           dr = _IDBCommand.ExecuteReader();
         }
-        catch (SqlException se)
+        catch (DbException se)
         {
           _LastException = String.Format(
             "Exception.ErrorCode:{0} Message:{1}",
@@ -303,6 +304,7 @@ namespace App.Injection.Providers
             _eStatus = ProcessState.Failed;
             _LastException = se.Message;
             System.Environment.ExitCode = se.ErrorCode;
+            _IDBConnection.Close();
         }
 
         if (null != dr)
@@ -332,6 +334,7 @@ namespace App.Injection.Providers
           }
           dr.Close();
           _IDBConnection.Close();
+          if (ProcessState.Failed != _eStatus)
             OnStatusMsg(StatusLevel.Trace,
               (String.Format("Succeed: CSector={0} rows={1}",
               _UniqueId, iResult)));
@@ -505,9 +508,9 @@ namespace App.Injection.Providers
 
       String sRow = null;
       xmlDocObj.XmlResolver = null;
-      xmlDocObj.Load(_Config.ConnectionString);
       try
       {
+        xmlDocObj.Load(_Config.ConnectionString);
         xmlNodeListObj = xmlDocObj.SelectNodes(_QueryCommand);
         foreach (XmlNode tNode in xmlNodeListObj)
         {
