@@ -10,6 +10,6 @@ namespace Reporting
         Event = 4,
         None = 0,
         Log = 4,
-        ConsoleAndFile = 6,
+        ConsoleAndFile = 3,
     }
 }
