@@ -82,13 +82,15 @@ namespace CubeManager.Tests
         {
             WriteScript(Record("A", "Faking2;", "a1,a2") + Tags("A")
                 + "/*<InjectionRecord UniqueId=\"Bad\"><ProcessStatus>NoSuchState</ProcessStatus></InjectionRecord>*/\n"
-                + Record("B", "Faking2;", "b1", "[{0}]") + Tags("B"));
+                + Record("B", "Faking2;", "b1", "[{0}]") + Tags("B")
+                + Record("C", "Faking2;", "c1") + Tags("C") + Record("D", "Faking2;", "d1") + Tags("D"));
 
             Assert.Equal(0, Run());
 
             string script = File.ReadAllText(ScriptFile);
             Assert.Contains(Tags("A", "<a1>,<a2>"), script);
             Assert.Contains(Tags("B", "[b1]"), script);
+            Assert.Contains(Tags("D", "<d1>"), script);
             Assert.Equal(ProcessState.Completed, Saved("A").ProcessStatus);
             Assert.Equal(ProcessState.Completed, Saved("B").ProcessStatus);
             Assert.Contains(messages, m => m.Level == StatusLevel.Error && m.Message.Contains("NoSuchState"));
@@ -98,11 +100,14 @@ namespace CubeManager.Tests
         public void FailedRecordsAreWrittenBackAndFoundByTheNextRun()
         {
             string xmlFile = Path.Combine(server, "Faking;items.xml");
-            WriteScript(Record("File", xmlFile, "//@v") + Tags("File")
+            string brokenFile = Path.Combine(server, "Faking;broken.xml");
+            WriteScript(Record("Broken", brokenFile, "//@v") + Tags("Broken") + Record("File", xmlFile, "//@v") + Tags("File")
                 + Record("NoEnd", "Faking2;", "x") + "<InjectionBegin UniqueId='NoEnd'/>\n");
 
+            File.WriteAllText(brokenFile, "<r><i v='1'/>");
             Run();
 
+            Assert.Equal(ProcessState.Failed, Saved("Broken").ProcessStatus);
             Assert.Equal(ProcessState.Failed, Saved("File").ProcessStatus);
             Assert.Contains("not exist", Saved("File").StatusMessage);
             Assert.Contains(Tags("File"), File.ReadAllText(ScriptFile));
@@ -140,7 +145,9 @@ namespace CubeManager.Tests
             File.WriteAllText(Path.Combine(folder, "Warehouse.ds"),
                 "Driver=SQLite3;Database=" + Path.Combine(folder, "DataSource.db") + ";Extended Properties=KŇɀ͂");
             WriteScript(Record("Names", "Warehouse", "SELECT Name FROM Product ORDER BY Name") + Tags("Names")
-                + Record("Ids", "Warehouse", "SELECT Id FROM Product") + Tags("Ids"));
+                + Record("Ids", "Warehouse", "SELECT Id FROM Product") + Tags("Ids")
+                + Record("NoTable", "Warehouse", "SELECT Name FROM Nope") + Tags("NoTable")
+                + Record("SqlServer", "Data Source=localhost;Connect Timeout=1", "SELECT Name FROM Product") + Tags("SqlServer"));
 
             Run();
 
@@ -149,6 +156,8 @@ namespace CubeManager.Tests
             Assert.Contains(Tags("Ids"), script);
             Assert.Equal(ProcessState.Failed, Saved("Ids").ProcessStatus);
             Assert.Contains("Ids", Saved("Ids").StatusMessage);
+            Assert.Equal(ProcessState.Failed, Saved("NoTable").ProcessStatus);
+            Assert.Equal(ProcessState.Failed, Saved("SqlServer").ProcessStatus);
         }
     }
 }
