@@ -142,7 +142,7 @@ namespace App.Processing
             string streamBack = cr_originalCalculationScript;
             string stringToCompareYield = null;
             InjectionRecord iterateSinglePath = null;
-
+            
             foreach (System.Collections.Generic.KeyValuePair<string, InjectionRecord> tupleWithKeyFilePathString in DictOfBlockProcessHandlings)
             {
                 DictOfBlockProcessHandlings.TryGetValue(tupleWithKeyFilePathString.Key, out iterateSinglePath);
