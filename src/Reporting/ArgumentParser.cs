@@ -4,9 +4,9 @@ namespace Reporting
 {
     public class ArgumentOptions
     {
-        public string ay;
-        public string az;
-        public string ba;
+        public string ServerInstanceName;
+        public string CatalogName;
+        public string CubeName;
     }
 
     public static class ArgumentParser
@@ -18,9 +18,9 @@ namespace Reporting
                 Console.WriteLine("Usage: CubeManager <server instance> <catalog> <cube name>");
                 return false;
             }
-            options.ay = args[0];
-            options.az = args[1];
-            options.ba = args[2];
+            options.ServerInstanceName = args[0];
+            options.CatalogName = args[1];
+            options.CubeName = args[2];
             return true;
         }
     }

@@ -32,31 +32,31 @@ namespace App.Injection
     {
       StringBuilder arguments = new StringBuilder();
       #region Initialize ()
-      MdxScriptProcessor consoleEngine = new MdxScriptProcessor();
+      MdxScriptProcessor processor = new MdxScriptProcessor();
       ShowVersion();
 
-      ArgumentOptions D = new ArgumentOptions();
+      ArgumentOptions options = new ArgumentOptions();
 
       #region Deserialize ...
-      if (ArgumentParser.WellFormed(args, D))
+      if (ArgumentParser.WellFormed(args, options))
       {
-        consoleEngine.StatusMsg +=
-          new StatusMessageHandler(alStateEvent);
+        processor.StatusMsg +=
+          new StatusMessageHandler(ShowStatusMessage);
 
-        consoleEngine.ServerInstanceName = D.ay;
-        consoleEngine.CatalogName = D.az;
-        consoleEngine.CubeName = D.ba;
-        consoleEngine.ProcessMethode =
+        processor.ServerInstanceName = options.ServerInstanceName;
+        processor.CatalogName = options.CatalogName;
+        processor.CubeName = options.CubeName;
+        processor.ProcessMethode =
           ProcessMethod.Incremental;
 
-        arguments.AppendLine(String.Format("ServerInstance a_CubeAdress:{0}", D.ay.ToString()));
-        arguments.AppendLine(String.Format("Catalog a_CatalogName:{0}", D.az.ToString()));
-        arguments.AppendLine(String.Format("CubeName a_CubeName:{0}", D.ba.ToString()));
+        arguments.AppendLine(String.Format("ServerInstance a_CubeAdress:{0}", options.ServerInstanceName));
+        arguments.AppendLine(String.Format("Catalog a_CatalogName:{0}", options.CatalogName));
+        arguments.AppendLine(String.Format("CubeName a_CubeName:{0}", options.CubeName));
         arguments.AppendLine("");
 
         Console.WriteLine(arguments);
 
-        consoleEngine.RunScript();
+        processor.RunScript();
         new CodeRequest();
 
         return System.Environment.ExitCode;
@@ -87,7 +87,7 @@ namespace App.Injection
       Console.WriteLine(sb);
     }
 
-    static void alStateEvent(object s, StatusEventArgs e)
+    static void ShowStatusMessage(object s, StatusEventArgs e)
     {
       switch (e.Level)
       {
