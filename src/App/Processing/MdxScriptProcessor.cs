@@ -16,11 +16,11 @@ namespace App.Processing
         #region private class members
         private Server amoServer = new Server();
         private Database amoDatabase;
-        private Dictionary<string, InjectionRecord> DictOfBlockProcessHandlings = new Dictionary<string, InjectionRecord>();
+        private Dictionary<string, InjectionRecord> m_InjectionRecords = new Dictionary<string, InjectionRecord>();
         private string m_CatalogName;
         private string m_ServerInstanceName;
         private ProcessMethod m_ProcessMethode;
-        private string cr_originalCalculationScript;
+        private string m_CalculationScript;
         private Cube amoCube;
         private MdxScript amoMdxScript;
         private string m_CubeName;
@@ -56,18 +56,15 @@ namespace App.Processing
             OnStatusMsg(StatusLevel.Information, string.Format(eResources.CubeAccess, m_CubeName));
 
             amoCube = FetchAmoCube();
-            int countOfMdxScripts2 = amoCube.MdxScripts.Count;
-            if (countOfMdxScripts2 > 0)
+            if (amoCube.MdxScripts.Count > 0)
             {
                 amoMdxScript = amoCube.MdxScripts[0];
-                CommandCollection cmdC = this.amoMdxScript.Commands;
-                Command cmd = cmdC[0];
-                cr_originalCalculationScript = cmd.Text;
+                m_CalculationScript = amoMdxScript.Commands[0].Text;
 
-                OnStatusMsg(StatusLevel.Information, string.Format(eResources.DetectCalculationScript));
-                DetectCalculationScript();
-                OnStatusMsg(StatusLevel.Information, string.Format(eResources.ProcessCubeOrDimension));
-                CalcSetCollection();
+                OnStatusMsg(StatusLevel.Information, string.Format(eResources.DetectInjectionRecords));
+                DetectInjectionRecords();
+                OnStatusMsg(StatusLevel.Information, string.Format(eResources.ProcessInjectionRecords));
+                ProcessInjectionRecords();
             }
             else
             {
@@ -93,13 +90,13 @@ namespace App.Processing
             return ret_amoCube;
         }
 
-        private void DetectCalculationScript()
+        private void DetectInjectionRecords()
         {
             string[] arrSeparator = new string[] { "/*", "*/" };
-            string[] arrOfBlockCommands = cr_originalCalculationScript.Split(arrSeparator, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrOfBlockCommands = m_CalculationScript.Split(arrSeparator, StringSplitOptions.RemoveEmptyEntries);
             foreach (string item in arrOfBlockCommands)
             {
-                InjectionRecord tag_BlockProcessHandling = null;
+                InjectionRecord tag_InjectionRecord = null;
                 Type tag_type = typeof(InjectionRecord);
                 XmlSerializer tag_xmlSerializer = new XmlSerializer(tag_type);
                 StringReader tag_strRead;
@@ -113,16 +110,16 @@ namespace App.Processing
                         tag_xmlRead.XmlResolver = null;
                         try
                         {
-                            tag_BlockProcessHandling = (InjectionRecord)tag_xmlSerializer.Deserialize(tag_xmlRead);
-                            tag_BlockProcessHandling.OriginalXmlSerializeion = item;
-                            if (false == DictOfBlockProcessHandlings.ContainsKey(tag_BlockProcessHandling.UniqueId))
+                            tag_InjectionRecord = (InjectionRecord)tag_xmlSerializer.Deserialize(tag_xmlRead);
+                            tag_InjectionRecord.OriginalXmlSerializeion = item;
+                            if (false == m_InjectionRecords.ContainsKey(tag_InjectionRecord.UniqueId))
                             {
-                                DictOfBlockProcessHandlings.Add(tag_BlockProcessHandling.UniqueId, tag_BlockProcessHandling);
-                                OnStatusMsg(StatusLevel.Information, string.Format(eResources.SubPath, tag_BlockProcessHandling.UniqueId));
+                                m_InjectionRecords.Add(tag_InjectionRecord.UniqueId, tag_InjectionRecord);
+                                OnStatusMsg(StatusLevel.Information, string.Format(eResources.InjectionRecordFound, tag_InjectionRecord.UniqueId));
                             }
                             else
                             {
-                                OnStatusMsg(StatusLevel.Information, string.Format(eResources.SubPath, tag_BlockProcessHandling.UniqueId));
+                                OnStatusMsg(StatusLevel.Information, string.Format(eResources.InjectionRecordFound, tag_InjectionRecord.UniqueId));
                             }
                         }
                         catch (Exception ex)
@@ -137,35 +134,33 @@ namespace App.Processing
             }
         }
 
-        private void CalcSetCollection()
+        private void ProcessInjectionRecords()
         {
-            string streamBack = cr_originalCalculationScript;
-            string stringToCompareYield = null;
-            InjectionRecord iterateSinglePath = null;
+            string streamBack = m_CalculationScript;
+            string serializedRecord = null;
+            InjectionRecord record = null;
             
-            foreach (System.Collections.Generic.KeyValuePair<string, InjectionRecord> tupleWithKeyFilePathString in DictOfBlockProcessHandlings)
+            foreach (KeyValuePair<string, InjectionRecord> entry in m_InjectionRecords)
             {
-                DictOfBlockProcessHandlings.TryGetValue(tupleWithKeyFilePathString.Key, out iterateSinglePath);
-                bool containsRelevantCommand = false;
-                containsRelevantCommand = KeyIsAvailable(iterateSinglePath);
+                record = entry.Value;
 
-                if (containsRelevantCommand)
+                if (InjectionTagsArePresent(record))
                 {
                     switch (this.m_ProcessMethode)
                     {
                         case ProcessMethod.Skip:
-                            if (ProcessState.Failed == iterateSinglePath.ProcessStatus
-                                || ProcessState.Idle == iterateSinglePath.ProcessStatus)
-                                iterateSinglePath = ProcessManager(iterateSinglePath);
+                            if (ProcessState.Failed == record.ProcessStatus
+                                || ProcessState.Idle == record.ProcessStatus)
+                                record = ProcessRecord(record);
                             break;
                         case ProcessMethod.Full:
-                            if (ProcessState.Failed == iterateSinglePath.ProcessStatus)
+                            if (ProcessState.Failed == record.ProcessStatus)
                             {
-                                iterateSinglePath = ProcessManager(iterateSinglePath);
+                                record = ProcessRecord(record);
                             }
                             break;
                         case ProcessMethod.Incremental:
-                            iterateSinglePath = ProcessManager(iterateSinglePath);
+                            record = ProcessRecord(record);
                             break;
                         default:
                             break;
@@ -173,54 +168,53 @@ namespace App.Processing
                 }
                 else
                 {
-                    iterateSinglePath.ProcessStatus = ProcessState.Failed;
-                    iterateSinglePath.StatusMessage = "";
+                    record.ProcessStatus = ProcessState.Failed;
+                    record.StatusMessage = "";
                 }
 
-                streamBack = cr_originalCalculationScript;
-                OnStatusMsg(StatusLevel.Detail, String.Format(eResources.ActiveCalculationScript, iterateSinglePath.UniqueId, iterateSinglePath.ProcessStatus.ToString("F")));
+                streamBack = m_CalculationScript;
+                OnStatusMsg(StatusLevel.Detail, String.Format(eResources.InjectionRecordProcessed, record.UniqueId, record.ProcessStatus.ToString("F")));
 
-                iterateSinglePath.LastHandling = DateTime.Now;
+                record.LastHandling = DateTime.Now;
 
-                StringWriter utf8Writer = new StringWriter();
+                StringWriter stringWriter = new StringWriter();
                 XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
-                XmlWriter xmlWrite = XmlWriter.Create(utf8Writer, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true });
+                XmlWriter xmlWriter = XmlWriter.Create(stringWriter, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true });
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(InjectionRecord));
 
                 ns.Add(string.Empty, string.Empty); // shuts off namespaces as attributes of any declaration
 
-                xmlSerializer.Serialize(xmlWrite, iterateSinglePath, ns);
+                xmlSerializer.Serialize(xmlWriter, record, ns);
 
-                stringToCompareYield = utf8Writer.ToString();
+                serializedRecord = stringWriter.ToString();
 
-                streamBack = streamBack.Replace(iterateSinglePath.OriginalXmlSerializeion, stringToCompareYield);
-                cr_originalCalculationScript = streamBack;
+                streamBack = streamBack.Replace(record.OriginalXmlSerializeion, serializedRecord);
+                m_CalculationScript = streamBack;
 
                 amoCube.MdxScripts[0].Commands[0].Text = streamBack;
-                OnStatusMsg(StatusLevel.Information, String.Format(eResources.MdxScriptUpdate, new string[] { m_CubeName, iterateSinglePath.UniqueId }));
+                OnStatusMsg(StatusLevel.Information, String.Format(eResources.MdxScriptUpdate, m_CubeName, record.UniqueId));
                 amoCube.MdxScripts[0].Update();
-                stringToCompareYield = "";
 
-                utf8Writer.Flush();
+                stringWriter.Flush();
             }
         }
 
-        private InjectionRecord ProcessManager(InjectionRecord item)
+        private InjectionRecord ProcessRecord(InjectionRecord item)
         {
             int injectionBeginTagPos = 0;
             int injectionEndTagPos = 0;
-            string tempStreamBack = cr_originalCalculationScript;
+            string tempStreamBack = m_CalculationScript;
             string stringAllreadyPersisted = null;
             string stringReplaceOn = null;
 
             IConnector qp;
-            if (item.ConnectionString.Contains(@"Faking" + ";"))
+            if (item.ConnectionString.Contains("Faking;"))
             {
                 qp = new XmlDataSource();
                 qp.ConnectionString = item.ConnectionString;
             }
             else
-                if (item.ConnectionString.Contains(@"Faking2" + ";"))
+                if (item.ConnectionString.Contains("Faking2;"))
                 {
                     qp = new StubDataSource();
                 }
@@ -249,14 +243,14 @@ namespace App.Processing
                 stringAllreadyPersisted = tempStreamBack.Substring(injectionBeginTagPos, injectionEndTagPos - injectionBeginTagPos);
                 stringReplaceOn = String.Format("{0}{1}{2}", item.InjectionBeginTag, item.QueryResult, item.InjectionEndTag);
 
-                cr_originalCalculationScript = tempStreamBack.Replace(stringAllreadyPersisted, stringReplaceOn);
+                m_CalculationScript = tempStreamBack.Replace(stringAllreadyPersisted, stringReplaceOn);
                 item.StatusMessage = "";
-                OnStatusMsg(StatusLevel.Information, String.Format(eResources.ActiveCalculationScript, item.UniqueId));
+                OnStatusMsg(StatusLevel.Information, String.Format(eResources.InjectionRecordProcessed, item.UniqueId));
             }
             else
             {
                 item.StatusMessage = qp.LastException;
-                OnStatusMsg(StatusLevel.Error, String.Format(eResources.ActiveCalculationScript, item.UniqueId));
+                OnStatusMsg(StatusLevel.Error, String.Format(eResources.InjectionRecordProcessed, item.UniqueId));
             }
             return item;
         }
@@ -266,18 +260,17 @@ namespace App.Processing
 
             if (amoDatabase.DataSources.ContainsName(value) || amoDatabase.DataSources.Contains(value))
             {
-                string replaceConnectString = (amoDatabase.DataSources.ContainsName(value) ? amoDatabase.DataSources.GetByName(value) : amoDatabase.DataSources[value]).ConnectionString;
-                value = replaceConnectString;
+                value = (amoDatabase.DataSources.ContainsName(value) ? amoDatabase.DataSources.GetByName(value) : amoDatabase.DataSources[value]).ConnectionString;
             }
             value = value.Replace(@"DataSource",amoServer.Name);
             return value;
         }
 
-        private bool KeyIsAvailable(InjectionRecord msg)
+        private bool InjectionTagsArePresent(InjectionRecord msg)
         {
             bool resultBeginTag = false, resultEndTag = false;
-            resultBeginTag = cr_originalCalculationScript.Contains(msg.InjectionBeginTag);
-            resultEndTag = cr_originalCalculationScript.Contains(msg.InjectionEndTag);
+            resultBeginTag = m_CalculationScript.Contains(msg.InjectionBeginTag);
+            resultEndTag = m_CalculationScript.Contains(msg.InjectionEndTag);
             if (resultBeginTag)
                 if (resultEndTag)
                     return true;
@@ -291,8 +284,7 @@ namespace App.Processing
         {
             if (StatusMsg != null)
             {
-                StatusEventArgs result = new StatusEventArgs(statusType, msg);
-                StatusMsg(this, result);
+                StatusMsg(this, new StatusEventArgs(statusType, msg));
             }
         }
         #endregion
