@@ -7,10 +7,10 @@ namespace App.Events
   {
     public string Message;
     public StatusLevel Level;
-    public StatusEventArgs(StatusLevel ces, string s)
+    public StatusEventArgs(StatusLevel level, string message)
     {
-      Message = s;
-      Level = ces;
+      Message = message;
+      Level = level;
     }
   }
 }
