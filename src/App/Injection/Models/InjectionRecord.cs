@@ -90,8 +90,8 @@ namespace App.Injection.Models
   public class InjectionRecord
   {
     #region string(s)
-    const string statStr1 = "<InjectionBegin UniqueId='{0}'/>";
-    const string statStr2 = "<InjectionEnd UniqueId='{0}'/>";
+    const string beginTagFormat = "<InjectionBegin UniqueId='{0}'/>";
+    const string endTagFormat = "<InjectionEnd UniqueId='{0}'/>";
     #endregion
     #region string field(s)
     string _UniqueId;
@@ -126,9 +126,9 @@ namespace App.Injection.Models
       {
         _UniqueId = value;
         __InjectionBeginTag =
-          String.Format(statStr1, value);
+          String.Format(beginTagFormat, value);
         __InjectionEndTag =
-          String.Format(statStr2, value);
+          String.Format(endTagFormat, value);
       }
     }
     #endregion
