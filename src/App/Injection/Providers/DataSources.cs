@@ -311,7 +311,7 @@ namespace App.Injection.Providers
         {
           for (iResult = 0; dr.Read(); iResult++)
           {
-            if (typeof(string) != ((IDataRecord)dr)[0].GetType())
+            if (typeof(string) != dr[0].GetType())
             {
               _LastException =  String.Format("Returned query.0:{0} not a string",
                 _UniqueId);
