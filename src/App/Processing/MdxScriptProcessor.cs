@@ -137,12 +137,10 @@ namespace App.Processing
         private void ProcessInjectionRecords()
         {
             string streamBack = m_CalculationScript;
-            string serializedRecord = null;
-            InjectionRecord record = null;
             
             foreach (KeyValuePair<string, InjectionRecord> entry in m_InjectionRecords)
             {
-                record = entry.Value;
+                InjectionRecord record = entry.Value;
 
                 if (InjectionTagsArePresent(record))
                 {
@@ -186,7 +184,7 @@ namespace App.Processing
 
                 xmlSerializer.Serialize(xmlWriter, record, ns);
 
-                serializedRecord = stringWriter.ToString();
+                string serializedRecord = stringWriter.ToString();
 
                 streamBack = streamBack.Replace(record.OriginalXmlSerializeion, serializedRecord);
                 m_CalculationScript = streamBack;
